@@ -49,15 +49,15 @@ namespace CanonSDKTutorial
         /// <summary>
         /// Interfaces whose safety is governed by the scripting flag.
         /// </summary>
-        private const string SCRIPTING_IID_1 = "{SCRIPTING-IID-1}";
-        private const string SCRIPTING_IID_2 = "{SCRIPTING-IID-2}";
+        private const string SCRIPTING_IID_1 = "{00020400-0000-0000-c000-000000000046}";
+        private const string SCRIPTING_IID_2 = "{a6ef9860-c720-11d0-9337-00a0c90dcaa9}";
 
         /// <summary>
         /// Interfaces whose safety is governed by the initializing flag.
         /// </summary>
-        private const string INITIALIZING_IID_1 = "{INITIALIZING-IID-1}";
-        private const string INITIALIZING_IID_2 = "{INITIALIZING-IID-2}";
-        private const string INITIALIZING_IID_3 = "{INITIALIZING-IID-3}";
+        private const string INITIALIZING_IID_1 = "{0000010a-0000-0000-c000-000000000046}";
+        private const string INITIALIZING_IID_2 = "{00000109-0000-0000-c000-000000000046}";
+        private const string INITIALIZING_IID_3 = "{37d84f60-42cb-11ce-8135-00aa004bb851}";
         #endregion
 
         #region Custom Members
@@ -541,6 +541,7 @@ namespace CanonSDKTutorial
 
         private void RefreshCam_Click(object sender, EventArgs e)
         {
+            RefreshCamera();
         }
 
         private void label1_Click(object sender, EventArgs e)
