@@ -92,6 +92,11 @@ namespace EDSDKLib
             lock (Objects) { object o; Objects.TryGetValue(r, out o); return o as T; }
         }
 
+        private static uint Valid<T>(IntPtr r) where T : class
+        {
+            return Get<T>(r) == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+        }
+
         private static string Folder { get { return Environment.GetEnvironmentVariable("EDSDK_CAMERAS"); } }
 
         /// <summary>What the camera's sensor sees, drawn at the given size (its own when empty), as JPEG.</summary>
@@ -148,33 +153,31 @@ namespace EDSDKLib
 
         public static uint EdsGetChildCount(IntPtr inRef, out int outCount)
         {
-            List<IntPtr> list = Get<List<IntPtr>>(inRef);
-            outCount = list == null ? 0 : list.Count;
-            return list == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            outCount = Valid<List<IntPtr>>(inRef) == EDS_ERR_OK ? Get<List<IntPtr>>(inRef).Count : 0;
+            return Valid<List<IntPtr>>(inRef);
         }
 
         public static uint EdsGetChildAtIndex(IntPtr inRef, int inIndex, out IntPtr outRef)
         {
-            List<IntPtr> list = Get<List<IntPtr>>(inRef);
-            outRef = list == null ? IntPtr.Zero : list[inIndex];
-            return list == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            outRef = Valid<List<IntPtr>>(inRef) == EDS_ERR_OK ? Get<List<IntPtr>>(inRef)[inIndex] : IntPtr.Zero;
+            return Valid<List<IntPtr>>(inRef);
         }
 
         public static uint EdsGetDeviceInfo(IntPtr inCameraRef, out EdsDeviceInfo outDeviceInfo)
         {
             Cam c = Get<Cam>(inCameraRef);
             outDeviceInfo = new EdsDeviceInfo { szDeviceDescription = c == null ? null : Path.GetFileNameWithoutExtension(c.Path) };
-            return c == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            return Valid<Cam>(inCameraRef);
         }
 
         public static uint EdsOpenSession(IntPtr inCameraRef)
         {
-            return Get<Cam>(inCameraRef) == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            return Valid<Cam>(inCameraRef);
         }
 
         public static uint EdsCloseSession(IntPtr inCameraRef)
         {
-            return Get<Cam>(inCameraRef) == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            return Valid<Cam>(inCameraRef);
         }
 
         public static uint EdsSetPropertyData(IntPtr inRef, uint inPropertyID, int inParam, int inPropertySize, object inPropertyData)
@@ -199,7 +202,7 @@ namespace EDSDKLib
 
         public static uint EdsSetCapacity(IntPtr inCameraRef, EdsCapacity inCapacity)
         {
-            return Get<Cam>(inCameraRef) == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            return Valid<Cam>(inCameraRef);
         }
 
         public static uint EdsSetObjectEventHandler(IntPtr inCameraRef, uint inEvent, EdsObjectEventHandler inObjectEventHandler, IntPtr inContext)
@@ -230,7 +233,7 @@ namespace EDSDKLib
         {
             Item i = Get<Item>(inDirItemRef);
             outDirItemInfo = i == null ? new EdsDirectoryItemInfo() : new EdsDirectoryItemInfo { Size = (ulong)i.Data.Length, szFileName = i.Name };
-            return i == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            return Valid<Item>(inDirItemRef);
         }
 
         public static uint EdsCreateMemoryStream(ulong inBufferSize, out IntPtr outStream)
@@ -250,13 +253,13 @@ namespace EDSDKLib
 
         public static uint EdsDownloadComplete(IntPtr inDirItemRef)
         {
-            return Get<Item>(inDirItemRef) == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            return Valid<Item>(inDirItemRef);
         }
 
         public static uint EdsCreateEvfImageRef(IntPtr inStreamRef, out IntPtr outEvfImageRef)
         {
-            outEvfImageRef = Get<MemoryStream>(inStreamRef) == null ? IntPtr.Zero : Add(new EvfImage { Stream = inStreamRef });
-            return outEvfImageRef == IntPtr.Zero ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            outEvfImageRef = Add(new EvfImage { Stream = inStreamRef });
+            return Valid<MemoryStream>(inStreamRef);
         }
 
         public static uint EdsDownloadEvfImage(IntPtr inCameraRef, IntPtr inEvfImageRef)
@@ -291,7 +294,7 @@ namespace EDSDKLib
         {
             MemoryStream s = Get<MemoryStream>(inStreamRef);
             outLength = s == null ? 0 : (ulong)s.Length;
-            return s == null ? EDS_ERR_INVALID_HANDLE : EDS_ERR_OK;
+            return Valid<MemoryStream>(inStreamRef);
         }
 
         public static uint EdsRelease(IntPtr inRef)
