@@ -31,7 +31,7 @@ namespace EDSDKLib
         public const uint ObjectEvent_All = 0x00000200;
         public const uint ObjectEvent_DirItemRequestTransfer = 0x00000208;
 
-        public enum EdsSaveTo : uint { Camera = 1, Host = 2, Both = 3 }
+        public enum EdsSaveTo : uint { Camera = 1, Host = 2 }
 
         [StructLayout(LayoutKind.Sequential)]
         public struct EdsDeviceInfo
@@ -52,8 +52,6 @@ namespace EDSDKLib
         public struct EdsDirectoryItemInfo
         {
             public ulong Size;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-            public string szFileName;
         }
 
         public delegate uint EdsCameraAddedHandler(IntPtr inContext);
@@ -72,7 +70,7 @@ namespace EDSDKLib
             public IntPtr Context;
         }
 
-        private class Item { public string Name; public byte[] Data; }
+        private class Item { public byte[] Data; }
         private class EvfImage { public IntPtr Stream; }
 
         private static readonly Dictionary<IntPtr, object> Objects = new Dictionary<IntPtr, object>();
@@ -153,13 +151,15 @@ namespace EDSDKLib
 
         public static uint EdsGetChildCount(IntPtr inRef, out int outCount)
         {
-            outCount = Valid<List<IntPtr>>(inRef) == EDS_ERR_OK ? Get<List<IntPtr>>(inRef).Count : 0;
+            List<IntPtr> list = Get<List<IntPtr>>(inRef);
+            outCount = list == null ? 0 : list.Count;
             return Valid<List<IntPtr>>(inRef);
         }
 
         public static uint EdsGetChildAtIndex(IntPtr inRef, int inIndex, out IntPtr outRef)
         {
-            outRef = Valid<List<IntPtr>>(inRef) == EDS_ERR_OK ? Get<List<IntPtr>>(inRef)[inIndex] : IntPtr.Zero;
+            List<IntPtr> list = Get<List<IntPtr>>(inRef);
+            outRef = list == null ? IntPtr.Zero : list[inIndex];
             return Valid<List<IntPtr>>(inRef);
         }
 
@@ -223,7 +223,7 @@ namespace EDSDKLib
             // a photo saved to the camera alone stays on its card
             if ((saveTo & (uint)EdsSaveTo.Host) != 0 && c.Handler != null)
             {
-                IntPtr item = Add(new Item { Name = "IMG_" + LastRef + ".JPG", Data = Shoot(c, Size.Empty) });
+                IntPtr item = Add(new Item { Data = Shoot(c, Size.Empty) });
                 c.Handler(ObjectEvent_DirItemRequestTransfer, item, c.Context);
             }
             return EDS_ERR_OK;
@@ -232,7 +232,7 @@ namespace EDSDKLib
         public static uint EdsGetDirectoryItemInfo(IntPtr inDirItemRef, out EdsDirectoryItemInfo outDirItemInfo)
         {
             Item i = Get<Item>(inDirItemRef);
-            outDirItemInfo = i == null ? new EdsDirectoryItemInfo() : new EdsDirectoryItemInfo { Size = (ulong)i.Data.Length, szFileName = i.Name };
+            outDirItemInfo = i == null ? new EdsDirectoryItemInfo() : new EdsDirectoryItemInfo { Size = (ulong)i.Data.Length };
             return Valid<Item>(inDirItemRef);
         }
 
