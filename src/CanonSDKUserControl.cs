@@ -318,15 +318,22 @@ namespace CanonSDKTutorial
         public string TakePhotoButton(string path, string name)
         {
 
-            //sets the picture param for saving the photo
+            //sets the picture param for saving the photo, inside HighResDir
+            string file;
             if (!string.IsNullOrEmpty(path))
             {
-                HighResDir = path + @"\" + name;
+                file = Path.Combine(HighResDir, path) + @"\" + name;
             }
             else
             {
-                HighResDir = HighResDir + @"\" + name;
+                file = HighResDir + @"\" + name;
             }
+            file = Path.GetFullPath(file);
+            if (!file.StartsWith(HighResDir + Path.DirectorySeparatorChar))
+            {
+                return "";
+            }
+            path = Path.GetDirectoryName(file);
             //checks if the picture location exists
             if (!string.IsNullOrEmpty(path) && !Directory.Exists(path))
             {
@@ -343,13 +350,13 @@ namespace CanonSDKTutorial
                     err = this.CameraHandler.GetSetting(EDSDK.PropID_Evf_OutputDevice);
                 }
                 //takes a picture
-                this.CameraHandler.ImageSaveDirectory = HighResDir;
+                this.CameraHandler.ImageSaveDirectory = file;
                 this.CameraHandler.TakePhoto();
             });
             t.Start();
             t.Join();
 
-            return HighResDir;
+            return file;
         }
 
         public string GetString()
@@ -480,8 +487,8 @@ namespace CanonSDKTutorial
                 }
 
                 //the selected area is scaled to the live view image
-                CameraHandler.x = (int)(1.0 * sender.Left * CameraHandler.W / w);
-                CameraHandler.y = (int)(1.0 * sender.Top * CameraHandler.H / h);
+                CameraHandler.x = (int)(1.0 * location.X * CameraHandler.W / w);
+                CameraHandler.y = (int)(1.0 * location.Y * CameraHandler.H / h);
                 CameraHandler.width = (int)(1.0 * width * CameraHandler.W / w);
                 CameraHandler.heigth = (int)(1.0 * height * CameraHandler.H / h);
 

@@ -187,9 +187,8 @@ namespace Tests
             Picture("EOS A.png", 1920, 1280, Color.Red, Color.Blue);
             CanonSDKUserControl control = Show();
             control.OpenSession();
-            string dir = Path.Combine(Path.GetTempPath(), "photos-" + Guid.NewGuid());
-            control.TakePhotoButton(dir, "a.jpg");
-            using (Bitmap photo = Load(Path.Combine(dir, "a.jpg")))
+            string file = control.TakePhotoButton("photos-" + Guid.NewGuid(), "a.jpg");
+            using (Bitmap photo = Load(file))
             using (Bitmap page = new Bitmap(new MemoryStream(Convert.FromBase64String(control.getImageBase()))))
             {
                 Assert.Equal(new Size(1920, 1280), photo.Size);
@@ -198,7 +197,7 @@ namespace Tests
                 Assert.Equal(photo.Size, page.Size);
                 Assert.Equal(photo.GetPixel(1800, 640), page.GetPixel(1800, 640));
             }
-            Directory.Delete(dir, true);
+            Directory.Delete(Path.GetDirectoryName(file), true);
         }
 
         [Fact]
@@ -217,27 +216,31 @@ namespace Tests
             SDKHandler h = control.CameraHandler;
             Assert.True(h.width > 0 && h.heigth > 0);
 
-            string dir = Path.Combine(Path.GetTempPath(), "photos-" + Guid.NewGuid());
-            control.TakePhotoButton(dir, "crop.jpg");
-            using (Bitmap photo = Load(Path.Combine(dir, "crop.jpg")))
+            string file = control.TakePhotoButton("photos-" + Guid.NewGuid(), "crop.jpg");
+            using (Bitmap photo = Load(file))
             {
                 Assert.Equal(new Size(h.width * 1920 / h.W, h.heigth * 1280 / h.H), photo.Size);
                 Near(Color.Blue, photo.GetPixel(0, 0));
             }
-            Directory.Delete(dir, true);
+            Directory.Delete(Path.GetDirectoryName(file), true);
         }
 
         [Fact]
-        public void PhotoWithoutPathGoesToTheDefaultFolder()
+        public void PhotosStayInTheDefaultFolder()
         {
             Picture("EOS A.png", 64, 48, Color.Red, Color.Red);
             CanonSDKUserControl control = Show();
             control.OpenSession();
             string name = "photo-" + Guid.NewGuid() + ".jpg";
-            control.TakePhotoButton("", name);
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "HighResPicFolder", name);
-            Assert.True(File.Exists(file));
-            File.Delete(file);
+            Assert.Equal("", control.TakePhotoButton(Path.GetTempPath(), name));
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), name)));
+            foreach (string photo in new[] { name, "2" + name })
+            {
+                control.TakePhotoButton("", photo);
+                string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "HighResPicFolder", photo);
+                Assert.True(File.Exists(file));
+                File.Delete(file);
+            }
         }
 
         [Fact]
@@ -248,9 +251,7 @@ namespace Tests
             CanonSDKUserControl control = Show();
             control.almeviaColor("100,100", "255,255,255", 200);
             control.OpenSession();
-            string dir = Path.Combine(Path.GetTempPath(), "photos-" + Guid.NewGuid());
-            string file = Path.Combine(dir, "grey.jpg");
-            control.TakePhotoButton(dir, "grey.jpg");
+            string file = control.TakePhotoButton("photos-" + Guid.NewGuid(), "grey.jpg");
 
             TrackBar trackbar = Part<TrackBar>(control, "colorAdjustment");
             trackbar.Value = 200;
@@ -262,7 +263,7 @@ namespace Tests
             using (Bitmap photo = Load(file)) Near(Color.FromArgb(50, 50, 50), photo.GetPixel(150, 100));
             using (Bitmap page = new Bitmap(new MemoryStream(Convert.FromBase64String(control.getImageBase()))))
                 Near(Color.FromArgb(50, 50, 50), page.GetPixel(150, 100));
-            Directory.Delete(dir, true);
+            Directory.Delete(Path.GetDirectoryName(file), true);
         }
     }
 }
