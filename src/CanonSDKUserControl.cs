@@ -204,7 +204,7 @@ namespace CanonSDKTutorial
             CameraHandler.ProgressChanged += new SDKHandler.ProgressHandler(this.SDK_ProgressChanged);
             CameraHandler.LiveViewUpdated += new SDKHandler.ImageUpdate(this.SDK_LiveViewUpdated);
             CameraHandler.FrameRateUpdated += new SDKHandler.FloatUpdate(this.SDK_FrameRateUpdated);
-            HighResDir = (string)System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "HighResPicFolder");
+            HighResDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "HighResPicFolder");
             RefreshCamera();
         }
 
@@ -231,8 +231,7 @@ namespace CanonSDKTutorial
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string getImageBase()
         {
-            string s = this.CameraHandler.BaseImage;
-            return s;
+            return this.CameraHandler.BaseImage;
         }
         #endregion
 
@@ -290,8 +289,7 @@ namespace CanonSDKTutorial
             //default return val
             string s = "";
             //if camera is not selected, return ""
-            bool b = this.CamListBox.SelectedIndex >= 0;
-            if (b)
+            if (this.CamListBox.SelectedIndex >= 0)
             {
                 //opens the selected camera
                 this.CameraHandler.OpenSession(this.CamList[this.CamListBox.SelectedIndex]);
@@ -301,7 +299,7 @@ namespace CanonSDKTutorial
                 this.CameraHandler.SetCapacity(4096, 1048576);
                 try
                 {
-                    this.CameraHandler.GetSetting(263);
+                    this.CameraHandler.GetSetting(EDSDK.PropID_ColorTemperature);
                 }
                 catch (Exception) { }
             }
@@ -405,8 +403,7 @@ namespace CanonSDKTutorial
                 sb.Append(CamListBox.Items[i].ToString() + ",");
                 i++;
             }
-            string returnString = "\"" + sb.ToString().Trim(',') + "\"";
-            return returnString;
+            return "\"" + sb.ToString().Trim(',') + "\"";
         }
 
         public void Start(Object obj)
@@ -451,7 +448,7 @@ namespace CanonSDKTutorial
                 //sender is the picturebox being dragged
                 Control sender = (Control)a;
                 //parent is the control containing the picture box
-                Control Parent = (Control)sender.Parent;
+                Control Parent = sender.Parent;
                 //offset between picturebox and parent
                 Point location = sender.Parent.PointToClient(Point1);
                 Point parentLocation = Parent.Location;
