@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using EDSDKLib;
 using CanonSDKTutorial.Properties;
@@ -69,7 +68,6 @@ namespace CanonSDKTutorial
         #endregion
 
         #region IObjectSafety
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetInterfaceSafetyOptions(ref Guid riid, ref int pdwSupportedOptions, ref int pdwEnabledOptions)
         {
             int result = E_FAIL;
@@ -114,7 +112,6 @@ namespace CanonSDKTutorial
         /// <see cref="E_FAIL"/>, if the options are not supported.<br/>
         /// <see cref="E_NOINTERFACE"/>, if the interface is unknown.
         /// </returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
             int result = E_FAIL;
@@ -160,18 +157,15 @@ namespace CanonSDKTutorial
         private TrackBar colorAdjustment;
         private Label colorValue;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SDK_CameraAdded()
         {
             RefreshCamera();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SDK_ProgressChanged(int Progress)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SDK_LiveViewUpdated(Image img)
         {
             if (CameraHandler.IsLiveViewOn)
@@ -184,14 +178,12 @@ namespace CanonSDKTutorial
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SDK_FrameRateUpdated(float Value)
         {
         }
 
         #region Supporting Methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CanonSDKUserControl()
         {
 
@@ -208,7 +200,6 @@ namespace CanonSDKTutorial
             RefreshCamera();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string dispose()
         {
             this.CameraHandler.LV_Stop();
@@ -228,7 +219,6 @@ namespace CanonSDKTutorial
             return "true";
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getImageBase()
         {
             return this.CameraHandler.BaseImage;
@@ -237,7 +227,6 @@ namespace CanonSDKTutorial
 
         #region UI Methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RefreshCamera()
         {
             CloseSession();
@@ -254,7 +243,6 @@ namespace CanonSDKTutorial
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string LiveViewButton()
         {
             Thread.Sleep(1000);
@@ -276,14 +264,12 @@ namespace CanonSDKTutorial
             return s;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool LiveViewPause()
         {
             this.CameraHandler.PauseLiveView = !this.CameraHandler.PauseLiveView;
             return this.CameraHandler.PauseLiveView;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string OpenSession()
         {
             //default return val
@@ -306,13 +292,11 @@ namespace CanonSDKTutorial
             return s;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CloseSession()
         {
             this.CameraHandler.CloseSession();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string TakePhotoButton(string path, string name)
         {
 
@@ -554,7 +538,6 @@ namespace CanonSDKTutorial
         #endregion
         #endregion
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -564,7 +547,6 @@ namespace CanonSDKTutorial
             base.Dispose(disposing);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             this.RefreshCam = new System.Windows.Forms.Button();
