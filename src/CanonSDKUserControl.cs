@@ -79,7 +79,7 @@ namespace CanonSDKTutorial
                 result = S_OK;
                 pdwEnabledOptions = 0;
                 // scripting is allowed when the control is marked safe for it
-                if (isInit)
+                if (safeForScripting)
                 {
                     pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER;
                 }
@@ -89,7 +89,7 @@ namespace CanonSDKTutorial
                 result = S_OK;
                 pdwEnabledOptions = 0;
                 // initializing is allowed when the control is marked safe for it
-                if (IE接口实例化)
+                if (safeForInitializing)
                 {
                     pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUSTED_DATA;
                 }
@@ -119,14 +119,14 @@ namespace CanonSDKTutorial
 
             if (interfaceId == SCRIPTING_IID_1 || interfaceId == SCRIPTING_IID_2)
             {
-                if ((dwEnabledOptions & dwOptionSetMask) == INTERFACESAFE_FOR_UNTRUSTED_CALLER && isInit)
+                if ((dwEnabledOptions & dwOptionSetMask) == INTERFACESAFE_FOR_UNTRUSTED_CALLER && safeForScripting)
                 {
                     result = S_OK;
                 }
             }
             else if (interfaceId == INITIALIZING_IID_1 || interfaceId == INITIALIZING_IID_2 || interfaceId == INITIALIZING_IID_3)
             {
-                if ((dwEnabledOptions & dwOptionSetMask) == INTERFACESAFE_FOR_UNTRUSTED_DATA && IE接口实例化)
+                if ((dwEnabledOptions & dwOptionSetMask) == INTERFACESAFE_FOR_UNTRUSTED_DATA && safeForInitializing)
                 {
                     result = S_OK;
                 }
@@ -146,8 +146,8 @@ namespace CanonSDKTutorial
         private List<int> Kp;
         private List<Camera> CamList;
         private string HighResDir;
-        private bool isInit = true;
-        private bool IE接口实例化 = true;
+        private bool safeForScripting = true;
+        private bool safeForInitializing = true;
         private Point downpoint;
         private IContainer components = null;
         private Button RefreshCam;
@@ -403,14 +403,14 @@ namespace CanonSDKTutorial
         {
             if (CamListBox.InvokeRequired)
             {
-                AddItemCallback del = new AddItemCallback(datos);
+                AddItemCallback del = new AddItemCallback(AddItem);
                 CamListBox.Invoke(del, new Object[] { a });
             }
             else
                 CamListBox.Items.Add(a);
         }
 
-        private void datos(Object a)
+        private void AddItem(Object a)
         {
             CamListBox.Items.Add(a);
         }
@@ -422,7 +422,7 @@ namespace CanonSDKTutorial
         /// </summary>
         /// <param name="a">sender object(Picture box) when event is triggered</param>
         /// <param name="mouseEventArgs">mouse state of the event</param>
-        private void pictureBox1_MouseMove(object a, MouseEventArgs mouseEventArgs)
+        private void imageBack_MouseMove(object a, MouseEventArgs mouseEventArgs)
         {
             if (mouseEventArgs.Button == MouseButtons.Left)
             {
@@ -481,9 +481,9 @@ namespace CanonSDKTutorial
         /// function to get the coords of the click on the selection frame
         /// used as offset while dragging it
         /// </summary>
-        /// <param name="sntr">picture box being clicked</param>
+        /// <param name="sender">picture box being clicked</param>
         /// <param name="mouseEventArgs">mouse state of the event</param>
-        private void pictureBox1_MouseDown(object sntr, MouseEventArgs mouseEventArgs)
+        private void imageBack_MouseDown(object sender, MouseEventArgs mouseEventArgs)
         {
             downpoint = new Point(-mouseEventArgs.X, -mouseEventArgs.Y);
         }
@@ -498,7 +498,7 @@ namespace CanonSDKTutorial
         /// </summary>
         /// <param name="sender">form where event is triggered</param>
         /// <param name="e">trackmovement</param>
-        private void trackBar1_Scroll(object sender, EventArgs e)
+        private void colorAdjustment_Scroll(object sender, EventArgs e)
         {
             this.colorValue.Text = colorAdjustment.Value.ToString();
             //declarations
@@ -514,9 +514,9 @@ namespace CanonSDKTutorial
         }
 
         //this functions calls the rest of the function from the SDK wrapper classes
-        public void almeviaColor(string middlePhoto, string CurrentPhoto, int x)
+        public void almeviaColor(string coords, string color, int value)
         {
-            CameraHandler.reColor(middlePhoto, CurrentPhoto, x);
+            CameraHandler.reColor(coords, color, value);
         }
 
         private void picture_Click(object sender, EventArgs e)
@@ -532,7 +532,7 @@ namespace CanonSDKTutorial
             RefreshCamera();
         }
 
-        private void label1_Click(object sender, EventArgs e)
+        private void colorValue_Click(object sender, EventArgs e)
         {
         }
         #endregion
@@ -595,8 +595,8 @@ namespace CanonSDKTutorial
             this.imageBack.TabIndex = 7;
             this.imageBack.TabStop = false;
             this.imageBack.Click += new System.EventHandler(this.imageBack_Click);
-            this.imageBack.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseDown);
-            this.imageBack.MouseMove += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseMove);
+            this.imageBack.MouseDown += new System.Windows.Forms.MouseEventHandler(this.imageBack_MouseDown);
+            this.imageBack.MouseMove += new System.Windows.Forms.MouseEventHandler(this.imageBack_MouseMove);
             // 
             // picture
             // 
@@ -617,7 +617,7 @@ namespace CanonSDKTutorial
             this.colorAdjustment.Size = new System.Drawing.Size(45, 600);
             this.colorAdjustment.TabIndex = 8;
             this.colorAdjustment.Value = 235;
-            this.colorAdjustment.Scroll += new System.EventHandler(this.trackBar1_Scroll);
+            this.colorAdjustment.Scroll += new System.EventHandler(this.colorAdjustment_Scroll);
             // 
             // colorValue
             // 
@@ -627,7 +627,7 @@ namespace CanonSDKTutorial
             this.colorValue.Size = new System.Drawing.Size(23, 12);
             this.colorValue.TabIndex = 9;
             this.colorValue.Text = "value";
-            this.colorValue.Click += new System.EventHandler(this.label1_Click);
+            this.colorValue.Click += new System.EventHandler(this.colorValue_Click);
             // 
             // CanonSDKUserControl
             // 

@@ -210,9 +210,9 @@ namespace Tests
             Until(() => control.CameraHandler.W == 960);
             // dragged far right and down: the frame stops at the live view's edges
             PictureBox frame = Part<PictureBox>(control, "imageBack");
-            Call(control, "pictureBox1_MouseDown", frame, new MouseEventArgs(MouseButtons.Left, 1, -5000, -5000, 0));
-            Call(control, "pictureBox1_MouseMove", frame, new MouseEventArgs(MouseButtons.Left, 0, 0, 0, 0));
-            Call(control, "pictureBox1_MouseMove", frame, new MouseEventArgs(MouseButtons.Left, 0, 0, 0, 0));
+            Call(control, "imageBack_MouseDown", frame, new MouseEventArgs(MouseButtons.Left, 1, -5000, -5000, 0));
+            Call(control, "imageBack_MouseMove", frame, new MouseEventArgs(MouseButtons.Left, 0, 0, 0, 0));
+            Call(control, "imageBack_MouseMove", frame, new MouseEventArgs(MouseButtons.Left, 0, 0, 0, 0));
             SDKHandler h = control.CameraHandler;
             Assert.True(h.width > 0 && h.heigth > 0);
 
@@ -255,7 +255,7 @@ namespace Tests
 
             TrackBar trackbar = Part<TrackBar>(control, "colorAdjustment");
             trackbar.Value = 200;
-            Call(control, "trackBar1_Scroll", trackbar, EventArgs.Empty);
+            Call(control, "colorAdjustment_Scroll", trackbar, EventArgs.Empty);
             Assert.Equal("200", Part<Label>(control, "colorValue").Text);
             using (Bitmap photo = Load(file)) Near(Color.FromArgb(200, 200, 200), photo.GetPixel(150, 100));
 
